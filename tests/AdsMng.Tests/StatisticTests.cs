@@ -1,6 +1,9 @@
 using System.Net.Http.Json;
+using GALREVAN.AdsMng.ExtendBusiness;
 using GALREVAN.AdsMng.ExtendEntities;
 using Hangfire;
+using Hangfire.AspNetCore;
+using Hangfire.InMemory;
 using Microsoft.AspNetCore.Mvc.Testing;
 using Microsoft.Extensions.DependencyInjection;
 using Xunit;
@@ -68,5 +71,25 @@ public class StatisticTests : AdsTestBase
             "SELECT * FROM AdsContentStatisticBySuppliers WHERE ApplicationId = @ApplicationId", new { ApplicationId });
         Assert.Equal(new[] { "Supplier A 2026-11-30 7", "Supplier A 2026-12-01 2", "Supplier A 2026-12-02 1", "Supplier B 2026-12-02 1", "Supplier B 2026-12-03 1", "Supplier B 2026-12-05 4" },
             Lines(stored).Order());
+    }
+
+    [Fact]
+    public async Task Rebuild_RefusesASecondCopyWithTheSameArgumentsUntilTheFirstHasRun()
+    {
+        var storage = new InMemoryStorage();
+        var client = new BackgroundJobClient(storage);
+        string Enqueue(int day) => client.Enqueue<ETLAdsStatisticService>(x => x.InsertDataAdsStatistics(ApplicationId, new DateTime(2026, 12, day), null, null));
+
+        var first = Enqueue(1);
+        Assert.NotNull(first);
+        Assert.Null(Enqueue(1));
+        Assert.NotNull(Enqueue(2));
+
+        var options = new BackgroundJobServerOptions { Activator = new AspNetCoreJobActivator(App.Services.GetRequiredService<IServiceScopeFactory>()) };
+        using (new BackgroundJobServer(options, storage))
+        {
+            await WaitForJob(storage, first);
+        }
+        Assert.NotNull(Enqueue(1));
     }
 }
