@@ -9,6 +9,9 @@ namespace GALREVAN.FileManagementService.Entities
         public string Code { get; set; }
         public string Description { get; set; }
         public string MetadataContent { get; set; }
-        public List<MetadataField> MetadataContentObj => JsonConvert.DeserializeObject<List<MetadataField>>(MetadataContent);
+        private List<MetadataField> _metadataContentObj;
+
+        /// <summary>MetadataContent parsed once, on the first read.</summary>
+        public List<MetadataField> MetadataContentObj => _metadataContentObj ??= JsonConvert.DeserializeObject<List<MetadataField>>(MetadataContent);
     }
 }
