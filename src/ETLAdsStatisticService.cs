@@ -149,10 +149,9 @@ namespace GALREVAN.AdsMng.ExtendBusiness
             var webRootPath = _environment.WebRootPath;
             var excelFolderPath = "ExcelTemplate";
             var filePath = Path.Combine(webRootPath, excelFolderPath, "TemplateStatisticAds.xlsx");
-            // The temporary file name is fixed for each template, so concurrent exports of the
-            // same template use one path. This copy does not overwrite, so an existing copy makes
-            // it throw.
-            var virtualFilePath = Path.Combine(webRootPath, excelFolderPath, "Virtual_TemplateStatisticAds.xlsx");
+            // Each export gets its own temporary file name, so concurrent exports of the same
+            // template never share a path.
+            var virtualFilePath = Path.Combine(webRootPath, excelFolderPath, $"Virtual_TemplateStatisticAds_{Guid.NewGuid()}.xlsx");
             //mapping data sheet
             ExcelFileHandler handler = null;
             try
@@ -222,7 +221,7 @@ namespace GALREVAN.AdsMng.ExtendBusiness
             var webRootPath = _environment.WebRootPath;
             var excelFolderPath = "ExcelTemplate";
             var filePath = Path.Combine(webRootPath, excelFolderPath, "TemplateReportAdsByTime.xlsx");
-            var virtualFilePath = Path.Combine(webRootPath, excelFolderPath, "Virtual_TemplateReportAdsByTime.xlsx");
+            var virtualFilePath = Path.Combine(webRootPath, excelFolderPath, $"Virtual_TemplateReportAdsByTime_{Guid.NewGuid()}.xlsx");
             //mapping data sheet
             ExcelFileHandler handler = null;
             try
@@ -286,7 +285,7 @@ namespace GALREVAN.AdsMng.ExtendBusiness
             var webRootPath = _environment.WebRootPath;
             var excelFolderPath = "DocxTemplate";
             var filePath = Path.Combine(webRootPath, excelFolderPath, "TemplateContract.docx");
-            var virtualFilePath = Path.Combine(webRootPath, excelFolderPath, "Virtual_TemplateContract.docx");
+            var virtualFilePath = Path.Combine(webRootPath, excelFolderPath, $"Virtual_TemplateContract_{Guid.NewGuid()}.docx");
 
             WordFileHandler handler = null;
             try
@@ -360,7 +359,7 @@ namespace GALREVAN.AdsMng.ExtendBusiness
             var webRootPath = _environment.WebRootPath;
             var excelFolderPath = "DocxTemplate";
             var filePath = Path.Combine(webRootPath, excelFolderPath, "TemplateLiquidationContract.docx");
-            var virtualFilePath = Path.Combine(webRootPath, excelFolderPath, "Virtual_TemplateLiquidationContract.docx");
+            var virtualFilePath = Path.Combine(webRootPath, excelFolderPath, $"Virtual_TemplateLiquidationContract_{Guid.NewGuid()}.docx");
 
             WordFileHandler handler = null;
             try
@@ -424,7 +423,7 @@ namespace GALREVAN.AdsMng.ExtendBusiness
             var webRootPath = _environment.WebRootPath;
             var excelFolderPath = "DocxTemplate";
             var filePath = Path.Combine(webRootPath, excelFolderPath, "BlankTemplateAdsContract.docx");
-            var virtualFilePath = Path.Combine(webRootPath, excelFolderPath, "Virtual_BlankTemplateAdsContract.docx");
+            var virtualFilePath = Path.Combine(webRootPath, excelFolderPath, $"Virtual_BlankTemplateAdsContract_{Guid.NewGuid()}.docx");
 
             WordFileHandler handler = null;
             try
@@ -454,7 +453,7 @@ namespace GALREVAN.AdsMng.ExtendBusiness
             var webRootPath = _environment.WebRootPath;
             var excelFolderPath = "DocxTemplate";
             var filePath = Path.Combine(webRootPath, excelFolderPath, "BlankTemplateAdsLiquidationContract.docx");
-            var virtualFilePath = Path.Combine(webRootPath, excelFolderPath, "Virtual_BlankTemplateAdsLiquidationContract.docx");
+            var virtualFilePath = Path.Combine(webRootPath, excelFolderPath, $"Virtual_BlankTemplateAdsLiquidationContract_{Guid.NewGuid()}.docx");
 
             WordFileHandler handler = null;
             try

@@ -10,7 +10,7 @@ using Xunit;
 
 namespace AdsMng.Tests;
 
-/// <summary>One app for all tests, run one at a time: the exports share one temporary copy per template.</summary>
+/// <summary>One app for all tests, run one at a time.</summary>
 [CollectionDefinition("app")]
 public class AppCollection : ICollectionFixture<WebApplicationFactory<Program>>
 {

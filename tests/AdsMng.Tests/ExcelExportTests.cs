@@ -62,4 +62,14 @@ public class ExcelExportTests : AdsTestBase
 
         Assert.Equal(new[] { "1|Draft|Supplier A|Home|Banner|", "2|Spring sale|Supplier A|News|Banner|02/12/2026" }, rows);
     }
+
+    [Theory]
+    [InlineData("statistics/by-supplier/excel?FromDate=2026-12-01")]
+    [InlineData("ads/by-time/excel")]
+    public async Task ExportsAtTheSameTime_AllSucceed(string path)
+    {
+        var responses = await Task.WhenAll(Enumerable.Range(0, 16).Select(_ => Client.GetAsync(Url(path))));
+
+        Assert.All(responses, x => Assert.True(x.IsSuccessStatusCode));
+    }
 }

@@ -88,4 +88,16 @@ public class WordExportTests : AdsTestBase
         Assert.Equal(title, text[0]);
         Assert.Contains(text, x => x.StartsWith("Đại diện: ....."));
     }
+
+    [Theory]
+    [InlineData("contract/word")]
+    [InlineData("liquidation-contract/word")]
+    [InlineData("contract/blank")]
+    [InlineData("liquidation-contract/blank")]
+    public async Task ExportsAtTheSameTime_AllSucceed(string path)
+    {
+        var responses = await Task.WhenAll(Enumerable.Range(0, 16).Select(_ => Client.GetAsync(Url(path))));
+
+        Assert.All(responses, x => Assert.True(x.IsSuccessStatusCode));
+    }
 }
