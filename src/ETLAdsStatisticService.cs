@@ -283,9 +283,9 @@ namespace GALREVAN.AdsMng.ExtendBusiness
             var applicationDBs = await _nodeService.GetAllAsync(applicationId, model);
             var listApplicationDBs = applicationDBs.Content.ToList();
             var webRootPath = _environment.WebRootPath;
-            var excelFolderPath = "DocxTemplate";
-            var filePath = Path.Combine(webRootPath, excelFolderPath, "TemplateContract.docx");
-            var virtualFilePath = Path.Combine(webRootPath, excelFolderPath, $"Virtual_TemplateContract_{Guid.NewGuid()}.docx");
+            var docxFolderPath = "DocxTemplate";
+            var filePath = Path.Combine(webRootPath, docxFolderPath, "TemplateContract.docx");
+            var virtualFilePath = Path.Combine(webRootPath, docxFolderPath, $"Virtual_TemplateContract_{Guid.NewGuid()}.docx");
 
             WordFileHandler handler = null;
             try
@@ -357,9 +357,9 @@ namespace GALREVAN.AdsMng.ExtendBusiness
             var applicationDBs = await _nodeService.GetAllAsync(applicationId, model);
             var listApplicationDBs = applicationDBs.Content.ToList();
             var webRootPath = _environment.WebRootPath;
-            var excelFolderPath = "DocxTemplate";
-            var filePath = Path.Combine(webRootPath, excelFolderPath, "TemplateLiquidationContract.docx");
-            var virtualFilePath = Path.Combine(webRootPath, excelFolderPath, $"Virtual_TemplateLiquidationContract_{Guid.NewGuid()}.docx");
+            var docxFolderPath = "DocxTemplate";
+            var filePath = Path.Combine(webRootPath, docxFolderPath, "TemplateLiquidationContract.docx");
+            var virtualFilePath = Path.Combine(webRootPath, docxFolderPath, $"Virtual_TemplateLiquidationContract_{Guid.NewGuid()}.docx");
 
             WordFileHandler handler = null;
             try
@@ -421,9 +421,9 @@ namespace GALREVAN.AdsMng.ExtendBusiness
         public async Task<MemoryStream> ExportTemplateAdsContract()
         {
             var webRootPath = _environment.WebRootPath;
-            var excelFolderPath = "DocxTemplate";
-            var filePath = Path.Combine(webRootPath, excelFolderPath, "BlankTemplateAdsContract.docx");
-            var virtualFilePath = Path.Combine(webRootPath, excelFolderPath, $"Virtual_BlankTemplateAdsContract_{Guid.NewGuid()}.docx");
+            var docxFolderPath = "DocxTemplate";
+            var filePath = Path.Combine(webRootPath, docxFolderPath, "BlankTemplateAdsContract.docx");
+            var virtualFilePath = Path.Combine(webRootPath, docxFolderPath, $"Virtual_BlankTemplateAdsContract_{Guid.NewGuid()}.docx");
 
             WordFileHandler handler = null;
             try
@@ -451,9 +451,9 @@ namespace GALREVAN.AdsMng.ExtendBusiness
         public async Task<MemoryStream> ExportTemplateAdsLiquidationContract()
         {
             var webRootPath = _environment.WebRootPath;
-            var excelFolderPath = "DocxTemplate";
-            var filePath = Path.Combine(webRootPath, excelFolderPath, "BlankTemplateAdsLiquidationContract.docx");
-            var virtualFilePath = Path.Combine(webRootPath, excelFolderPath, $"Virtual_BlankTemplateAdsLiquidationContract_{Guid.NewGuid()}.docx");
+            var docxFolderPath = "DocxTemplate";
+            var filePath = Path.Combine(webRootPath, docxFolderPath, "BlankTemplateAdsLiquidationContract.docx");
+            var virtualFilePath = Path.Combine(webRootPath, docxFolderPath, $"Virtual_BlankTemplateAdsLiquidationContract_{Guid.NewGuid()}.docx");
 
             WordFileHandler handler = null;
             try
