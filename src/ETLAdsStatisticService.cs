@@ -41,13 +41,11 @@ namespace GALREVAN.AdsMng.ExtendBusiness
         #region get all ads statistcs
         public virtual async Task<IEnumerable<AdsContentStatisticBySupplier>> GetAllAdsStatisticBySupllier(Guid applicationId, AdsStatisticBySupplierQueryModel queryModel)
         {
-            var applicationDBs = await SelectDataAdsStatistics(applicationId, queryModel.FromDate, queryModel.AdsSupplierId, queryModel.ToDate);
-            return applicationDBs;
+            return await SelectDataAdsStatistics(applicationId, queryModel.FromDate, queryModel.AdsSupplierId, queryModel.ToDate);
         }
         public virtual async Task<IEnumerable<AdsContentStatisticBySupplier>> GetAdsStatisticMaxBySupplier(Guid applicationId, AdsStatisticBySupplierQueryModel queryModel)
         {
-            var applicationDBs = await SelectDataAdsStatisticMaxBySupplier(applicationId, queryModel.FromDate, queryModel.ToDate);
-            return applicationDBs;
+            return await SelectDataAdsStatisticMaxBySupplier(applicationId, queryModel.FromDate, queryModel.ToDate);
         }
         #endregion get all ads statistcs
 
